@@ -1,0 +1,53 @@
+using BrightIdeasSoftware;
+using GaldaRia.MivolixNet;
+using GaldaRia.MivolixNet.Snmp;
+using GaldaRia.MivolixNet.Web;
+using Newtonsoft.Json;
+using System.Net.NetworkInformation;
+
+namespace GaldaRia
+{
+    public enum LogLevel
+    {
+        Ignored,
+        Trace,
+        Debug,
+        Info,
+        Warn,
+        Error,
+        Fatal
+    }
+
+    public enum StateEnum
+    {
+        Offline,
+        Refreshing,
+        Updating,
+        Rebooting,
+        Invalid,
+        Valid,
+        Unauthorized
+    }
+
+    public enum StatusIcons
+    {
+        none,
+        blocked,
+        failed,
+        green,
+        warning,
+        info,
+        refresh,
+        updating
+    }
+
+    public enum UpdateStep
+    {
+        Start,
+        FixPassword,
+        RemoveOldSettings = 1,
+        InstallWebsite,
+        UpdateConfiguration,
+        Finished
+    }
+}
