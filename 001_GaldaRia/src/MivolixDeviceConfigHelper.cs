@@ -50,7 +50,7 @@ namespace GaldaRia
                     var settings2 = MivolixDeviceConfigHelper.FixEposWebConfig(eposDevice.MivolixWebConfig, eposDevice.MivolixNetConfig.SerialNumber, eposDevice.Customer, out var changes);
                     // A changed direct-print URL means the printer is being moved to another
                     // server, which forces the network settings back to automatic addressing.
-                    var resetSettings = changes?.Any(c => c?.Contains("ServerDirectPrint.Url1") ?? false) ?? false;
+                    var resetSettings = changes?.Any(c => c?.Contains("ServerDirectPrint  >  Url1") ?? false) ?? false;
                     var eposNetConfig2 = MivolixDeviceConfigHelper.FixEposNetConfig(eposDevice.MivolixNetConfig, eposDevice.MivolixNetConfig.SerialNumber, resetSettings, out List<string> changes2);
 
                     errors.AddRange(changes);
@@ -269,7 +269,7 @@ namespace GaldaRia
                 // A missing customer falls back to "printer", the same default the update dialog
                 // offers.
                 var webconfig = MivolixDeviceConfigHelper.FixEposWebConfig(x.MivolixWebConfig, x.MivolixNetConfig.SerialNumber, x.Customer ?? "printer", out var c2ses);
-                reset = c2ses.Any(c => c?.Contains("ServerDirectPrint.Url1") ?? false);
+                reset = c2ses.Any(c => c?.Contains("ServerDirectPrint  >  Url1") ?? false);
                 changes.AddRange(c2ses);
             }
             if (x.MivolixNetConfig != null)
@@ -282,8 +282,8 @@ namespace GaldaRia
         }
 
         /// <summary>
-        /// Returns Unauthorized for old firmware or bad credentials, Unconfigured when any setting
-        /// differs from the target, Up otherwise, and null if validation throws.
+        /// Returns Unauthorized for old firmware or bad credentials, Invalid when any setting
+        /// differs from the target, Valid otherwise, and null if validation throws.
         /// </summary>
         public static StateEnum? ValidatePrinter(MivolixDevice x)
         {
@@ -321,7 +321,7 @@ namespace GaldaRia
                 {
                     var webconfig = MivolixDeviceConfigHelper.FixEposWebConfig(x.MivolixWebConfig, x.MivolixNetConfig.SerialNumber, x.Customer ?? "printer", out var changes2);
 
-                    reset = changes2.Any(c => c?.Contains("ServerDirectPrint.Url1") ?? false);
+                    reset = changes2.Any(c => c?.Contains("ServerDirectPrint  >  Url1") ?? false);
 
                     // The comparison relies on the Equals of the config types to detect
                     // differences.
@@ -345,7 +345,7 @@ namespace GaldaRia
                     return StateEnum.Unauthorized;
                 }
 
-                return printerState ? StateEnum.Up : StateEnum.Unconfigured;
+                return printerState ? StateEnum.Valid : StateEnum.Invalid;
             }
             catch (Exception ex)
             {

@@ -1,5 +1,3 @@
-using GaldaRia.Eeml;
-using GaldaRia.util;
 using System;
 using System.Collections.Specialized;
 using System.Diagnostics.Eventing.Reader;

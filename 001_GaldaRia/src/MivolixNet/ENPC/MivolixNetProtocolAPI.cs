@@ -149,7 +149,7 @@ namespace GaldaRia.MivolixNet.ENPC
 
 
                 string header = Encoding.UTF8.GetString(bytes, 0, 5);
-                if (header != "MIVOLIX")
+                if (header != "EPSON")
                 {
                     Log.WriteLine(LogLevel.Error, "Unknown header: " + header.Substring(0, 5));
                     return;
