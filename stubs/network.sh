@@ -4,6 +4,7 @@
 # from a CA that Mono is told to trust, and a stand-in printer (stubs/printer/printer.py) in each.
 # Runs COMMAND in the program's namespace, then removes everything it made.
 # Usage (as root): stubs/network.sh COMMAND [ARGS...]
+# GALDARIA_PRINTERS lists the folders of printer settings files (default: stubs/printers).
 set -euo pipefail
 
 STUBS="$(cd "$(dirname "${BASH_SOURCE[0]}")" && pwd)"
@@ -42,7 +43,7 @@ mkdir -p "/etc/netns/$APP"
 printf '127.0.0.1 localhost\n10.77.0.1 %s\n' "$(hostname)" > "/etc/netns/$APP/hosts"
 
 n=0
-for settings in "$STUBS"/printers/*.json; do
+for settings in $(for dir in ${GALDARIA_PRINTERS:-$STUBS/printers}; do ls "$dir"/*.json; done); do
     n=$((n + 1))
     ns="galdaria-printer$n"
     ip=$(python3 -c 'import json,sys; print(json.load(open(sys.argv[1]))["ip"])' "$settings")

@@ -240,9 +240,13 @@ namespace GaldaRia
             return new MivolixNetData(model, serialNumber, macAddress, uptime, printerID, romVersion);
         }
 
+        /// <summary>
+        /// Runs the change on the owner's UI thread. An owner without a window handle has no
+        /// message loop to run it, so the change is made on the calling thread.
+        /// </summary>
         private void OnOwner(Action change)
         {
-            if (_owner.InvokeRequired)
+            if (_owner.IsHandleCreated && _owner.InvokeRequired)
             {
                 _owner.Invoke(change);
             }
