@@ -12,8 +12,6 @@ namespace Lextm.SharpSnmpLib.Messaging
     public interface ISnmpMessage
     {
         SnmpPdu Pdu();
-
-        byte[] ToBytes();
     }
 
     public sealed class SnmpPdu
@@ -47,18 +45,16 @@ namespace Lextm.SharpSnmpLib.Messaging
         internal const byte GetNextRequest = 0xA1;
         internal const byte Response = 0xA2;
 
+        private readonly VersionCode _version;
+        private readonly OctetString _community;
         private readonly SnmpPdu _pdu;
 
         internal SnmpMessage(VersionCode version, OctetString community, SnmpPdu pdu)
         {
-            Version = version;
-            Community = community;
+            _version = version;
+            _community = community;
             _pdu = pdu;
         }
-
-        public VersionCode Version { get; }
-
-        public OctetString Community { get; }
 
         public SnmpPdu Pdu() => _pdu;
 
@@ -72,7 +68,7 @@ namespace Lextm.SharpSnmpLib.Messaging
                 _pdu.ErrorIndex.ToBytes(),
                 Ber.Encode(Ber.Sequence, bindings)
             });
-            return Ber.Encode(Ber.Sequence, new[] { new Integer32((int)Version).ToBytes(), Community.ToBytes(), pdu });
+            return Ber.Encode(Ber.Sequence, new[] { new Integer32((int)_version).ToBytes(), _community.ToBytes(), pdu });
         }
 
         internal static SnmpMessage Parse(byte[] data)
