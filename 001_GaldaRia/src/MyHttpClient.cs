@@ -177,7 +177,8 @@ namespace GaldaRia
 
 		public static async Task<(HttpStatusCode, string)> GetAsync(Uri url, MyCredentials cred, CancellationToken token)
 		{
-			Log.WriteLine(LogLevel.Info, "GET: " + url);
+			// The query is left out: change_pas.cgi carries the old and new password in it.
+			Log.WriteLine(LogLevel.Info, "GET: " + url.GetLeftPart(UriPartial.Path));
 			using (HttpClient httpClient = GetClient(url, cred))
 			{
 				var response = await httpClient.GetAsync(url, token).ConfigureAwait(false);
@@ -270,8 +271,8 @@ namespace GaldaRia
 						content.Position = 0;
 						request.ContentLength = content.Length;
 					}
-					var requestStream = request.GetRequestStream();
-					content.CopyTo(requestStream);
+					using (var requestStream = request.GetRequestStream())
+						content.CopyTo(requestStream);
 					using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
 					using (Stream stream = response.GetResponseStream())
 					using (var ms1 = new MemoryStream())

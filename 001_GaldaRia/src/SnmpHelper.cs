@@ -32,7 +32,8 @@ namespace GaldaRia
                     return (T)Convert.ChangeType(Encoding.ASCII.GetString(bytes, 0, bytes.Length), typeof(T));
                 }
 
-                return (T)val;
+                // Other data is kept as its text, so a number asked for as an integer is converted.
+                return val is T typed ? typed : (T)Convert.ChangeType(val, typeof(T), System.Globalization.CultureInfo.InvariantCulture);
             }
 
             return default;

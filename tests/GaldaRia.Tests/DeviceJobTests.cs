@@ -1,11 +1,16 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Security;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
+using GaldaRia.Epos.WebConfig;
 using GaldaRia.MivolixNet;
 using GaldaRia.MivolixNet.ENPC;
+using GaldaRia.MivolixNet.Web;
 using Xunit;
 
 namespace GaldaRia.Tests
@@ -54,6 +59,7 @@ namespace GaldaRia.Tests
             Assert.True(net.Uptime > TimeSpan.Zero);
             Assert.Null(device.Customer);
             Assert.Contains("Authentication update required", MivolixDeviceConfigHelper.GetPrinterChanges(device));
+            Assert.Equal((int)(IPFlags.Auto | IPFlags.APIPA), SnmpHelper.GetRequest<int>("10.77.0.11", "mivolix", "1.3.6.1.4.1.1248.3.1.3.1.1.21.0"));
         }
 
         [Fact]
@@ -66,6 +72,18 @@ namespace GaldaRia.Tests
             var net = Assert.IsType<MivolixNetData>(device.MivolixNetConfig);
             Assert.Equal("TM-m30", net.Model);
             Assert.Null(device.MivolixWebConfig.Setting.PHP);
+            // Reading the printer leaves certificate checks in force for the whole program.
+            var callback = ServicePointManager.ServerCertificateValidationCallback;
+            Assert.False(callback?.Invoke(null, null, null, SslPolicyErrors.RemoteCertificateChainErrors) ?? false);
+        }
+
+        [Fact]
+        public async Task ACancelledLoginCheckStopsAtOnce()
+        {
+            var watch = Stopwatch.StartNew();
+
+            await Assert.ThrowsAnyAsync<OperationCanceledException>(() => WebConfigAPI.TestCredentials("10.77.0.12", new NetworkCredential("mivolix", "mivolix"), new CancellationToken(true), true));
+            Assert.True(watch.ElapsedMilliseconds < 5000);
         }
 
         [Fact]
@@ -84,6 +102,9 @@ namespace GaldaRia.Tests
             var device = await Loaded("10.77.0.21", "TM-T88VI");
             device.Customer = "acme";
             var serialNumber = device.MivolixNetConfig.SerialNumber;
+            var factoryPassword = device.Credentials.Password;
+            var logFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "GaldaRia.log");
+            var logStart = File.ReadAllText(logFile).Length;
             var webConfig = MivolixDeviceConfigHelper.FixEposWebConfig(device.MivolixWebConfig, serialNumber, device.Customer, out var changes);
             var reset = changes.Any(c => c.Contains("ServerDirectPrint  >  Url1"));
             var netConfig = MivolixDeviceConfigHelper.FixEposNetConfig(device.MivolixNetConfig, serialNumber, reset, out _);
@@ -97,6 +118,8 @@ namespace GaldaRia.Tests
 
             Assert.Equal(StateEnum.Valid, device.State);
             Assert.Equal("mivolix", device.Credentials.Password);
+            // The old and new password sent to change the login stay out of the log.
+            Assert.DoesNotContain(factoryPassword, File.ReadAllText(logFile).Substring(logStart));
 
             // Started again, the program finds the printer configured and its customer.
             var restarted = await Loaded("10.77.0.21", "TM-T88VI");
@@ -107,6 +130,11 @@ namespace GaldaRia.Tests
             Assert.Equal("1.1.1.1", net.DnsServer1);
             Assert.Equal(60, net.TimeServerDiffMinutes);
             Assert.Equal("https://acme.printers.example/Printer/EposDirectPrint", restarted.MivolixWebConfig.Setting.ServerDirectPrint.Url1);
+
+            // A time zone west of UTC goes out as a minus sign with a positive offset.
+            net.TimeServerDiffMinutes = -90;
+            MivolixNetWebAPI.Update("10.77.0.21", net, restarted.Credentials);
+            Assert.Equal(-90, ((MivolixNetDataTM_T88VI)(await Loaded("10.77.0.21", "TM-T88VI")).MivolixNetConfig).TimeServerDiffMinutes);
         }
 
         [Fact]

@@ -44,7 +44,7 @@ namespace GaldaRia.Epos.WebConfig
                 Log.WriteLine(LogLevel.Info, "WebConfigAPI.RetreiveAsync(" + ipAddress + ")");
                 System.Net.ServicePointManager.ServerCertificateValidationCallback = delegate (object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors)
                 {
-                    return true; // **** Always accept
+                    return sslPolicyErrors == System.Net.Security.SslPolicyErrors.None;
                 };
 
                 var cred = new MyCredentials("Digest", credentials);
@@ -115,7 +115,7 @@ namespace GaldaRia.Epos.WebConfig
                         return status != System.Net.HttpStatusCode.Unauthorized;
                     }
                 }
-                catch (Exception)
+                catch (Exception) when (!token.IsCancellationRequested)
                 {
                     System.Threading.Thread.Sleep(5000);
                 }
@@ -128,7 +128,7 @@ namespace GaldaRia.Epos.WebConfig
             Log.WriteLine(LogLevel.Info, "WebConfigAPI.Reset(" + ipAddress + ")");
             System.Net.ServicePointManager.ServerCertificateValidationCallback = delegate (object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors)
             {
-                return true; // **** Always accept
+                return sslPolicyErrors == System.Net.Security.SslPolicyErrors.None;
             };
 
             var url = new Uri($"https://{ipAddress}/webconfig/api/v1/reset.cgi");
@@ -181,11 +181,12 @@ namespace GaldaRia.Epos.WebConfig
 
             System.Net.ServicePointManager.ServerCertificateValidationCallback = delegate (object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors)
             {
-                return true; // **** Always accept
+                return sslPolicyErrors == System.Net.Security.SslPolicyErrors.None;
             };
 
             Uri uploadUrl = new Uri($"https://{ipAddress}/webconfig-i/cgi/a_upload.php");
 
+            var failed = true;
             try
             {
                 var modeInRes = await SetModeIn(ipAddress, credentials, token).ConfigureAwait(false);
@@ -218,12 +219,21 @@ namespace GaldaRia.Epos.WebConfig
                     throw new Exception(res.res_msg);
                 }
 
+                failed = false;
                 return res;
             }
             finally
             {
-                var modeOutRes = await SetModeOut(ipAddress, credentials, token).ConfigureAwait(false);
-                Log.WriteLine(LogLevel.Info, modeOutRes.res_msg);
+                // Mode out runs even after a cancel; when the upload failed, its error is the one
+                // thrown on.
+                try
+                {
+                    var modeOutRes = await SetModeOut(ipAddress, credentials, CancellationToken.None).ConfigureAwait(false);
+                    Log.WriteLine(LogLevel.Info, modeOutRes.res_msg);
+                }
+                catch (Exception) when (failed)
+                {
+                }
             }
         }
     }

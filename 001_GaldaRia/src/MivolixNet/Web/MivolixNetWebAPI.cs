@@ -24,7 +24,7 @@ namespace GaldaRia.MivolixNet.Web
             {
                 ServicePointManager.ServerCertificateValidationCallback = delegate (object p, X509Certificate c, X509Chain cc, SslPolicyErrors ee)
                 {
-                    return true;
+                    return ee == SslPolicyErrors.None;
                 };
                 bool arg = mivolixNetDataTM_T88VI.IPFlags?.HasFlag(IPFlags.APIPA) ?? false;
                 bool arg2 = mivolixNetDataTM_T88VI.IPFlags?.HasFlag(IPFlags.ARPPing) ?? false;
@@ -66,8 +66,8 @@ namespace GaldaRia.MivolixNet.Web
         {
             MyCredentials defaultCredentials = new MyCredentials("Basic", credentials);
             int num = ((timeDiff > 0) ? 1 : 2);
-            int num2 = timeDiff / 60;
-            int num3 = timeDiff % 60;
+            int num2 = Math.Abs(timeDiff) / 60;
+            int num3 = Math.Abs(timeDiff) % 60;
             int num4 = num2;
             int num5 = (int)(Math.Round((double)num3 / 15.0) * 15.0);
             MyHttpClient.Get(new Uri(string.Format("https://{0}/webconfig/timeserver_set.cgi?W_SNTP1={1}&W_SNTP2={2}&W_SNTP3={3}&W_TMDIFSIGN={4}&W_TMDIFHH={5}&W_TMDIFMM={6}", ipAddress, useTimeServer ? "1" : "0", timeserverAddress, updateInterval, num, num4, num5)), defaultCredentials);
