@@ -3,7 +3,9 @@ using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Threading;
+using System.Threading.Tasks;
 using GaldaRia.MivolixNet.ENPC;
 using Xunit;
 
@@ -49,6 +51,15 @@ namespace GaldaRia.Tests
             var found = Detect(api => api.Scan(IPAddress.Parse("10.77.0.12")), f => false);
 
             Assert.Equal(new[] { "10.77.0.12" }, found.Keys.ToArray());
+        }
+
+        [Fact]
+        public void AModelQueryThatNoPrinterAnswersFails()
+        {
+            var query = Task.Run(() => MivolixNetProtocolAPI.GetDeviceType("10.77.0.99"));
+
+            var error = Assert.Throws<AggregateException>(() => query.Wait(10000));
+            Assert.IsType<SocketException>(error.InnerException);
         }
 
         [Theory]

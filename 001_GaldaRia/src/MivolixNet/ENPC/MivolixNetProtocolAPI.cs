@@ -104,8 +104,8 @@ namespace GaldaRia.MivolixNet.ENPC
         }
 
         /// <summary>
-        /// Blocking query that uses its own socket on the fixed port 65203. It waits for a reply
-        /// with no timeout, so it blocks until a packet arrives, and two concurrent calls cannot
+        /// Blocking query that uses its own socket on the fixed port 65203. It waits up to 5
+        /// seconds for a reply and then throws a SocketException, and two concurrent calls cannot
         /// both bind that port.
         /// </summary>
         public static string GetDeviceType(string ipAddress)
@@ -113,17 +113,20 @@ namespace GaldaRia.MivolixNet.ENPC
             var cmd = new byte[14];
             Encoding.UTF8.GetBytes("EPSONQ", 0, 6, cmd, 0);
             cmd[6] = 3;
-            UdpClient udpClient = new UdpClient();
-            udpClient.Client.Bind(new IPEndPoint(IPAddress.Any, 65203));
+            using (UdpClient udpClient = new UdpClient())
+            {
+                udpClient.Client.ReceiveTimeout = 5000;
+                udpClient.Client.Bind(new IPEndPoint(IPAddress.Any, 65203));
 
-            udpClient.Send(cmd, cmd.Length, ipAddress, DSTPORT);
-            IPEndPoint remoteEndPoint = new IPEndPoint(0L, 0);
+                udpClient.Send(cmd, cmd.Length, ipAddress, DSTPORT);
+                IPEndPoint remoteEndPoint = new IPEndPoint(0L, 0);
 
-            byte[] data = udpClient.Receive(ref remoteEndPoint);
-            udpClient.Close();
-            // The model name is read as a zero-terminated string from byte 19 onward. If no zero
-            // byte follows, IndexOf returns -1 and the length comes out negative, which throws.
-            return Encoding.UTF8.GetString(data, 19, Array.IndexOf<byte>(data, 0, 19) - 19);
+                byte[] data = udpClient.Receive(ref remoteEndPoint);
+                udpClient.Close();
+                // The model name is read as a zero-terminated string from byte 19 onward. If no zero
+                // byte follows, IndexOf returns -1 and the length comes out negative, which throws.
+                return Encoding.UTF8.GetString(data, 19, Array.IndexOf<byte>(data, 0, 19) - 19);
+            }
         }
 
         private void clientCallback(IAsyncResult ar)
@@ -137,7 +140,18 @@ namespace GaldaRia.MivolixNet.ENPC
                 IPEndPoint remoteEndPoint = new IPEndPoint(0L, 0);
 
                 var ar2 = udpClient;
-                byte[] bytes = ar2.EndReceive(ar, ref remoteEndPoint);
+                byte[] bytes;
+                try
+                {
+                    bytes = ar2.EndReceive(ar, ref remoteEndPoint);
+                }
+                catch (SocketException)
+                {
+                    // A failed receive, such as a reset after a send to an unreachable host,
+                    // keeps the listener going.
+                    udpClient.BeginReceive(clientCallback, udpClient);
+                    return;
+                }
 
 
 
