@@ -232,14 +232,16 @@ namespace GaldaRia
         {
             // This is refused while any listed device is refreshing, even one that would not be
             // updated.
-            if (objectListView1.Objects.Cast<MivolixDevice>().Any(l => l.State == StateEnum.Refreshing))
+            if (objectListView1.Objects?.Cast<MivolixDevice>().Any(l => l.State == StateEnum.Refreshing) == true)
             {
                 MessageBox.Show(Resources.DevicesAreStillRefreshing, Resources.Warning, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 return;
             }
 
             // Get eligible devices (blank url1)
-            var mivolixDevices = objectListView1.Objects.Cast<MivolixDevice>().Where(eposDevice => eposDevice.State == StateEnum.Invalid && String.IsNullOrEmpty(eposDevice.MivolixWebConfig.Setting.ServerDirectPrint.Url1)).ToList();
+            // Objects is null until the first device is detected; a device whose load failed has
+            // no web configuration.
+            var mivolixDevices = objectListView1.Objects?.Cast<MivolixDevice>().Where(eposDevice => eposDevice.State == StateEnum.Invalid && eposDevice.MivolixWebConfig != null && String.IsNullOrEmpty(eposDevice.MivolixWebConfig.Setting.ServerDirectPrint.Url1)).ToList() ?? new List<MivolixDevice>();
             if (mivolixDevices.Any())
             {
                 string answer = "";
@@ -417,8 +419,13 @@ namespace GaldaRia
                 serialNumberList.Add(device.MivolixNetConfig?.SerialNumber);
             }
             // string.Join writes a missing serial number as an empty line. For three devices where
-            // the middle one has no configuration, the result is "A\r\n\r\nC".
-            Clipboard.SetText(string.Join("\r\n", serialNumberList));
+            // the middle one has no configuration, the result is "A\r\n\r\nC". Empty text can't
+            // be put on the clipboard, so then nothing is copied.
+            var text = string.Join("\r\n", serialNumberList);
+            if (text.Length > 0)
+            {
+                Clipboard.SetText(text);
+            }
         }
 
         private void addDeviceToolStripMenuItem_Click(object sender, EventArgs e)

@@ -67,7 +67,7 @@ namespace BrightIdeasSoftware
 
     public class ObjectListView : ListView, ISupportInitialize
     {
-        private readonly List<object> _objects = new List<object>();
+        private List<object> _objects;
 
         public ObjectListView()
         {
@@ -85,7 +85,10 @@ namespace BrightIdeasSoftware
         /// </summary>
         public bool UseNotifyPropertyChanged { get; set; }
 
-        public IEnumerable Objects => _objects.ToList();
+        /// <summary>
+        /// Null until the first object is added.
+        /// </summary>
+        public IEnumerable Objects => _objects?.ToList();
 
         public IList SelectedObjects => SelectedItems.Cast<ListViewItem>().Select(i => i.Tag).ToList();
 
@@ -104,7 +107,7 @@ namespace BrightIdeasSoftware
 
         public void AddObject(object model)
         {
-            _objects.Add(model);
+            (_objects = _objects ?? new List<object>()).Add(model);
             var item = new ListViewItem { Tag = model };
             Fill(item);
             Items.Add(item);
@@ -118,7 +121,7 @@ namespace BrightIdeasSoftware
         {
             foreach (var model in models)
             {
-                _objects.Remove(model);
+                _objects?.Remove(model);
                 var item = ItemOf(model);
                 if (item != null)
                 {
