@@ -19,6 +19,11 @@ namespace GaldaRia
 		/// </summary>
 		public event PropertyChangedEventHandler PropertyChanged;
 
+        /// <summary>
+        /// The handler that forwards each nested object's changes, by parent property name.
+        /// </summary>
+        private readonly System.Collections.Generic.Dictionary<string, PropertyChangedEventHandler> _childHandlers = new System.Collections.Generic.Dictionary<string, PropertyChangedEventHandler>();
+
         internal void DoChange(ref string target, string source, [CallerMemberName] string propertyName = null)
         {
             if (target != source)
@@ -83,9 +88,12 @@ namespace GaldaRia
                 target = source;
 				NotifyPropertyChanged(propertyName, old, target);
                 // The child must raise PropertyChangedExtendedEventArgs, or the cast in this
-                // handler throws. Its changes are re-raised as "Parent  >  Child".
+                // handler throws. Its changes are re-raised as "Parent  >  Child"; the replaced
+                // child's are no longer.
+                if (old != null && _childHandlers.TryGetValue(propertyName, out var forward))
+                    old.PropertyChanged -= forward;
                 if(source != null)
-                    source.PropertyChanged += (parent,info) => NotifyPropertyChangedChild(propertyName, info.PropertyName, ((PropertyChangedExtendedEventArgs)info).OldValue, ((PropertyChangedExtendedEventArgs)info).NewValue);
+                    source.PropertyChanged += _childHandlers[propertyName] = (parent,info) => NotifyPropertyChangedChild(propertyName, info.PropertyName, ((PropertyChangedExtendedEventArgs)info).OldValue, ((PropertyChangedExtendedEventArgs)info).NewValue);
             }
         }
         /// <summary>

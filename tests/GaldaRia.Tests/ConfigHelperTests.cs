@@ -63,6 +63,22 @@ namespace GaldaRia.Tests
         }
 
         [Fact]
+        public void AReplacedSectionNoLongerReportsItsChanges()
+        {
+            var settings = new WebConfigSettings();
+            var replaced = new ServerDirectPrint { Url1 = "https://old.printers.example" };
+            settings.ServerDirectPrint = replaced;
+            settings.ServerDirectPrint = new ServerDirectPrint { Url1 = "" };
+            var names = new System.Collections.Generic.List<string>();
+            settings.PropertyChanged += (s, p) => names.Add(p.PropertyName);
+
+            replaced.Url1 = "https://other.printers.example";
+            settings.ServerDirectPrint.Url1 = "https://acme.printers.example";
+
+            Assert.Equal(new[] { "ServerDirectPrint  >  Url1" }, names);
+        }
+
+        [Fact]
         public void ManualAddressingStaysUnlessTheServerChanges()
         {
             var manual = new MivolixNetDataTM_T88VI("TM-T88VI", Serial, "00-26-AB-0A-1B-2C", TimeSpan.Zero, "id", "01.20") { IPFlags = IPFlags.Manual };
