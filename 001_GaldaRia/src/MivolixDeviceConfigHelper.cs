@@ -54,9 +54,9 @@ namespace GaldaRia
                     var eposNetConfig2 = MivolixDeviceConfigHelper.FixEposNetConfig(eposDevice.MivolixNetConfig, eposDevice.MivolixNetConfig.SerialNumber, resetSettings, out List<string> changes2);
 
                     errors.AddRange(changes);
-                    errors.AddRange(changes);
+                    errors.AddRange(changes2);
 
-                    foreach (var e in changes)
+                    foreach (var e in errors)
                     {
                         Log.WriteLine(LogLevel.Info, e);
                     }

@@ -81,11 +81,13 @@ namespace GaldaRia
 			try
 			{
 				var url = $"http://{ip}/webapp/";
-				var client = new HttpClient();
-				var request = new HttpRequestMessage(System.Net.Http.HttpMethod.Get, url);
-				var response = await client.SendAsync(request).ConfigureAwait(false);
-				var responseString = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
-				return new Version(responseString.Between("Version: ", "</div>"));
+				using (var client = new HttpClient())
+				using (var request = new HttpRequestMessage(System.Net.Http.HttpMethod.Get, url))
+				using (var response = await client.SendAsync(request).ConfigureAwait(false))
+				{
+					var responseString = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
+					return new Version(responseString.Between("Version: ", "</div>"));
+				}
 			}
 			catch (Exception)
 			{
@@ -100,9 +102,9 @@ namespace GaldaRia
 			var response = await client.SendAsync(request, new System.Threading.CancellationTokenSource(5000).Token).ConfigureAwait(false);
 			if (response.StatusCode == HttpStatusCode.OK)
 			{
-				if (response.Headers.Date.HasValue)
+				if (response.Content.Headers.LastModified.HasValue)
 				{
-					var timeStamp = response.Headers.Date.Value;
+					var timeStamp = response.Content.Headers.LastModified.Value;
 					return new Version(1, timeStamp.Year - 2000, timeStamp.Month * 100 + timeStamp.Day);
 				}
 			}

@@ -45,7 +45,7 @@ namespace GaldaRia
     {
         Start,
         FixPassword,
-        RemoveOldSettings = 1,
+        RemoveOldSettings,
         InstallWebsite,
         UpdateConfiguration,
         Finished

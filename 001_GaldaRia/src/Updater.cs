@@ -56,7 +56,17 @@ namespace GaldaRia
 						// update
 						Log.WriteLine(LogLevel.Info, "Newer version found, updating...");
 						File.Move(pathToExe, pathToExeOld);
-						await wc.DownloadFileTaskAsync(ExecutableUrl, pathToExe);
+						try
+						{
+							await wc.DownloadFileTaskAsync(ExecutableUrl, pathToExe);
+						}
+						catch (Exception)
+						{
+							// A failed download puts the running version back in place.
+							File.Delete(pathToExe);
+							File.Move(pathToExeOld, pathToExe);
+							throw;
+						}
 						if (File.Exists(pathToExe))
 						{
 							Process.Start(pathToExe);
