@@ -54,53 +54,53 @@ namespace GaldaRia.MivolixNet.Snmp
 
         private readonly string _ipAddress;
 
-        public string Model => SnmpHelper.GetRequest<string>(_ipAddress, "mivolix", "1.3.6.1.2.1.43.5.1.1.16.1");
+        public string Model => SnmpHelper.GetRequest<string>(_ipAddress, "mivolix", OID_Model);
 
-        public string SerialNumber => SnmpHelper.GetRequest<string>(_ipAddress, "mivolix", "1.3.6.1.2.1.43.5.1.1.17.1");
+        public string SerialNumber => SnmpHelper.GetRequest<string>(_ipAddress, "mivolix", OID_SerialNumber);
 
-        public TimeSpan Uptime => SnmpHelper.GetRequest<TimeSpan>(_ipAddress, "mivolix", "1.3.6.1.2.1.1.3.0");
+        public TimeSpan Uptime => SnmpHelper.GetRequest<TimeSpan>(_ipAddress, "mivolix", OID_Uptime);
 
-        public string PrinterID => SnmpHelper.GetRequest<string>(_ipAddress, "mivolix", "1.3.6.1.4.1.1248.3.1.3.1.7.3.0");
+        public string PrinterID => SnmpHelper.GetRequest<string>(_ipAddress, "mivolix", OID_PrinterID);
 
-        public string RomVersion => SnmpHelper.GetRequest<string>(_ipAddress, "mivolix", "1.3.6.1.4.1.1248.3.1.3.1.7.5.0");
+        public string RomVersion => SnmpHelper.GetRequest<string>(_ipAddress, "mivolix", OID_RomVersion);
 
-        public string Location => SnmpHelper.GetRequest<string>(_ipAddress, "mivolix", "1.3.6.1.2.1.1.6.0");
+        public string Location => SnmpHelper.GetRequest<string>(_ipAddress, "mivolix", OID_Location);
 
-        public string MACAddress => Tools.ToMacAddress(SnmpHelper.GetRequest<byte[]>(_ipAddress, "mivolix", "1.3.6.1.2.1.2.2.1.6.1"));
+        public string MACAddress => Tools.ToMacAddress(SnmpHelper.GetRequest<byte[]>(_ipAddress, "mivolix", OID_MACAddress));
 
-        public IPFlags? IPFlags => (IPFlags?)Parse(SnmpHelper.GetRequest<string>(_ipAddress, "mivolix", "1.3.6.1.4.1.1248.3.1.3.1.1.21.0"));
+        public IPFlags? IPFlags => (IPFlags?)Parse(SnmpHelper.GetRequest<string>(_ipAddress, "mivolix", OID_IPFlags));
 
-        public string IPAddress => SnmpHelper.GetRequest<string>(_ipAddress, "mivolix", "1.3.6.1.4.1.1248.3.1.3.1.1.22.0");
+        public string IPAddress => SnmpHelper.GetRequest<string>(_ipAddress, "mivolix", OID_IPAddress);
 
-        public string SubnetMask => SnmpHelper.GetRequest<string>(_ipAddress, "mivolix", "1.3.6.1.4.1.1248.3.1.3.1.1.23.0");
+        public string SubnetMask => SnmpHelper.GetRequest<string>(_ipAddress, "mivolix", OID_SubnetMask);
 
-        public string DefaultGateway => SnmpHelper.GetRequest<string>(_ipAddress, "mivolix", "1.3.6.1.4.1.1248.3.1.3.1.1.24.0");
+        public string DefaultGateway => SnmpHelper.GetRequest<string>(_ipAddress, "mivolix", OID_DefaultGateway);
 
-        public string DnsServer1 => SnmpHelper.GetRequest<string>(_ipAddress, "mivolix", "1.3.6.1.4.1.1248.3.1.3.1.1.38.1.2.1");
+        public string DnsServer1 => SnmpHelper.GetRequest<string>(_ipAddress, "mivolix", OID_DnsServer1);
 
-        public string DnsServer2 => SnmpHelper.GetRequest<string>(_ipAddress, "mivolix", "1.3.6.1.4.1.1248.3.1.3.1.1.38.1.2.2");
+        public string DnsServer2 => SnmpHelper.GetRequest<string>(_ipAddress, "mivolix", OID_DnsServer2);
 
-        public string DnsServer3 => SnmpHelper.GetRequest<string>(_ipAddress, "mivolix", "1.3.6.1.4.1.1248.3.1.3.1.1.38.1.2.3");
+        public string DnsServer3 => SnmpHelper.GetRequest<string>(_ipAddress, "mivolix", OID_DnsServer3);
 
-        public string Hostname => SnmpHelper.GetRequest<string>(_ipAddress, "mivolix", "1.3.6.1.4.1.1248.3.1.3.1.1.73.0");
+        public string Hostname => SnmpHelper.GetRequest<string>(_ipAddress, "mivolix", OID_Hostname);
 
-        public string DomainName => SnmpHelper.GetRequest<string>(_ipAddress, "mivolix", "1.3.6.1.4.1.1248.3.1.3.1.1.74.0");
+        public string DomainName => SnmpHelper.GetRequest<string>(_ipAddress, "mivolix", OID_DomainName);
 
-        public string RegisterOnNetwork => SnmpHelper.GetRequest<string>(_ipAddress, "mivolix", "1.3.6.1.4.1.1248.3.1.3.1.1.75.0");
+        public string RegisterOnNetwork => SnmpHelper.GetRequest<string>(_ipAddress, "mivolix", OID_RegisterOnNetwork);
 
-        public bool UseTimeServer => SnmpHelper.GetRequest<string>(_ipAddress, "mivolix", "1.3.6.1.4.1.1248.3.1.3.1.13.1.1.2.1") == "1";
+        public bool UseTimeServer => SnmpHelper.GetRequest<string>(_ipAddress, "mivolix", OID_UseTimeServer) == "1";
 
-        public string TimeServer => SnmpHelper.GetRequest<string>(_ipAddress, "mivolix", "1.3.6.1.4.1.1248.3.1.3.1.13.1.1.3.1");
+        public string TimeServer => SnmpHelper.GetRequest<string>(_ipAddress, "mivolix", OID_TimeServer);
 
-        public int? TimeServerUpdateInterval => Parse(SnmpHelper.GetRequest<string>(_ipAddress, "mivolix", "1.3.6.1.4.1.1248.3.1.3.1.13.1.1.4.1"));
+        public int? TimeServerUpdateInterval => Parse(SnmpHelper.GetRequest<string>(_ipAddress, "mivolix", OID_TimeServerUpdateInterval));
 
-        public bool RegisterDNS => SnmpHelper.GetRequest<string>(_ipAddress, "mivolix", "1.3.6.1.4.1.1248.3.1.3.1.1.50.0") == "1";
+        public bool RegisterDNS => SnmpHelper.GetRequest<string>(_ipAddress, "mivolix", OID_RegisterDNS) == "1";
 
-        public bool AcquireHostname => SnmpHelper.GetRequest<string>(_ipAddress, "mivolix", "1.3.6.1.4.1.1248.3.1.3.1.1.51.0") == "0";
+        public bool AcquireHostname => SnmpHelper.GetRequest<string>(_ipAddress, "mivolix", OID_AcquireHostname) == "0";
 
-        public bool AcquireDNS => SnmpHelper.GetRequest<string>(_ipAddress, "mivolix", "1.3.6.1.4.1.1248.3.1.3.1.1.57.0") == "0";
+        public bool AcquireDNS => SnmpHelper.GetRequest<string>(_ipAddress, "mivolix", OID_AcquireDNS) == "0";
 
-        public int? TimeServerDiffMinutes => Parse(SnmpHelper.GetRequest<string>(_ipAddress, "mivolix", "1.3.6.1.4.1.1248.3.1.3.1.12.3.0"));
+        public int? TimeServerDiffMinutes => Parse(SnmpHelper.GetRequest<string>(_ipAddress, "mivolix", OID_TimeServerDiffMinutes));
 
         public string ApiIPAddress => _ipAddress;
 
