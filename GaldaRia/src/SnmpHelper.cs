@@ -14,14 +14,14 @@ namespace GaldaRia
         /// Throws NullReferenceException when the device does not answer, because FirstOrDefault
         /// gives a default pair with no value.
         /// </summary>
-        public static object GetRequest(string ipAddress, string community = "public", string iod = null)
+        public static object GetRequest(string ipAddress, string community = "public", string oid = null)
         {
-            return GetRequest(ipAddress, community, new[] { iod }).FirstOrDefault().Value;
+            return GetRequest(ipAddress, community, new[] { oid }).FirstOrDefault().Value;
         }
 
-        public static T GetRequest<T>(string ipAddress, string community = "public", string iod = null)
+        public static T GetRequest<T>(string ipAddress, string community = "public", string oid = null)
         {
-            var val = GetRequest(ipAddress, community, new[] { iod }).FirstOrDefault().Value;
+            var val = GetRequest(ipAddress, community, new[] { oid }).FirstOrDefault().Value;
 
             if (val != null)
             {
@@ -44,7 +44,7 @@ namespace GaldaRia
         /// IP, a timeout or a duplicate OID, gives an empty or partial dictionary instead of an
         /// exception.
         /// </summary>
-        public static Dictionary<string, object> GetRequest(string ipAddress, string community = "public", IEnumerable<string> iodList = null)
+        public static Dictionary<string, object> GetRequest(string ipAddress, string community = "public", IEnumerable<string> oidList = null)
         {
             var dict = new Dictionary<string, object>();
 
@@ -55,9 +55,9 @@ namespace GaldaRia
                     return dict;
                 }
 
-                IList<Variable> iodListVar = iodList != null ? iodList.Select(i => new Variable(new ObjectIdentifier(i))).ToList() : null;
+                IList<Variable> variables = oidList != null ? oidList.Select(i => new Variable(new ObjectIdentifier(i))).ToList() : null;
                 IPEndPoint receiver = new IPEndPoint(ip, 161);
-                foreach (Variable v in Messenger.Get(VersionCode.V1, receiver, new OctetString(community), iodListVar, 1000))
+                foreach (Variable v in Messenger.Get(VersionCode.V1, receiver, new OctetString(community), variables, 1000))
                 {
                     object val = null;
 
@@ -88,7 +88,7 @@ namespace GaldaRia
         /// <summary>
         /// Unlike GetRequest, timeouts and SNMP error statuses are thrown to the caller.
         /// </summary>
-        public static Dictionary<string, string> GetNextRequest(string ipAddress, string community = "public", IEnumerable<string> iodList = null)
+        public static Dictionary<string, string> GetNextRequest(string ipAddress, string community = "public", IEnumerable<string> oidList = null)
         {
             var dict = new Dictionary<string, string>();
 
@@ -97,9 +97,9 @@ namespace GaldaRia
                 return dict;
             }
 
-            IList<Variable> iodListVar = iodList != null ? iodList.Select(i => new Variable(new ObjectIdentifier(i))).ToList() : null;
+            IList<Variable> variables = oidList != null ? oidList.Select(i => new Variable(new ObjectIdentifier(i))).ToList() : null;
             IPEndPoint receiver = new IPEndPoint(ip, 161);
-            var request = new GetNextRequestMessage(0, VersionCode.V1, new OctetString(community), iodListVar);
+            var request = new GetNextRequestMessage(0, VersionCode.V1, new OctetString(community), variables);
             ISnmpMessage response = request.GetResponse(1000, receiver);
 
             if (response.Pdu().ErrorStatus.ToInt32() != 0) // != ErrorCode.NoError
