@@ -18,18 +18,18 @@ namespace GaldaRia.MivolixNet.Web
 
     public static class MivolixNetWebAPI
     {
-        public static void Update(string ipAddress, IMivolixNetData settings1, NetworkCredential credentials)
+        public static void Update(string ipAddress, IMivolixNetData settings, NetworkCredential credentials)
         {
-            if (settings1 is MivolixNetDataTM_T88VI mivolixNetDataTM_T88VI)
+            if (settings is MivolixNetDataTM_T88VI mivolixNetDataTM_T88VI)
             {
-                ServicePointManager.ServerCertificateValidationCallback = delegate (object p, X509Certificate c, X509Chain cc, SslPolicyErrors ee)
+                ServicePointManager.ServerCertificateValidationCallback = delegate (object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
                 {
-                    return ee == SslPolicyErrors.None;
+                    return sslPolicyErrors == SslPolicyErrors.None;
                 };
-                bool arg = mivolixNetDataTM_T88VI.IPFlags?.HasFlag(IPFlags.APIPA) ?? false;
-                bool arg2 = mivolixNetDataTM_T88VI.IPFlags?.HasFlag(IPFlags.ARPPing) ?? false;
+                bool automaticIPAddressing = mivolixNetDataTM_T88VI.IPFlags?.HasFlag(IPFlags.APIPA) ?? false;
+                bool setIPbyARP = mivolixNetDataTM_T88VI.IPFlags?.HasFlag(IPFlags.ARPPing) ?? false;
                 bool ipAddressPrinting = true;
-                TcpSetV4(ipAddress, mivolixNetDataTM_T88VI.IPFlags?.HasFlag(IPFlags.Auto) ?? false, mivolixNetDataTM_T88VI.IPAddress, mivolixNetDataTM_T88VI.SubnetMask, mivolixNetDataTM_T88VI.DefaultGateway, arg, arg2, ipAddressPrinting, credentials);
+                TcpSetV4(ipAddress, mivolixNetDataTM_T88VI.IPFlags?.HasFlag(IPFlags.Auto) ?? false, mivolixNetDataTM_T88VI.IPAddress, mivolixNetDataTM_T88VI.SubnetMask, mivolixNetDataTM_T88VI.DefaultGateway, automaticIPAddressing, setIPbyARP, ipAddressPrinting, credentials);
                 DnsSet(ipAddress, mivolixNetDataTM_T88VI.AcquireDNS, mivolixNetDataTM_T88VI.DnsServer1, mivolixNetDataTM_T88VI.DnsServer2, mivolixNetDataTM_T88VI.DnsServer3, mivolixNetDataTM_T88VI.AcquireHostname, mivolixNetDataTM_T88VI.Hostname, mivolixNetDataTM_T88VI.DomainName, mivolixNetDataTM_T88VI.RegisterDNS, credentials);
                 TimeServerSet(ipAddress, mivolixNetDataTM_T88VI.UseTimeServer, mivolixNetDataTM_T88VI.TimeServer, mivolixNetDataTM_T88VI.TimeServerUpdateInterval.GetValueOrDefault(), mivolixNetDataTM_T88VI.TimeServerDiffMinutes.GetValueOrDefault(), credentials);
                 TimeoutSet(ipAddress, 90, 90, credentials);
@@ -50,9 +50,9 @@ namespace GaldaRia.MivolixNet.Web
             UriBuilder uriBuilder = new UriBuilder("https://" + ipAddress + "/webconfig/dns_set.cgi");
             NameValueCollection nameValueCollection = HttpUtility.ParseQueryString(uriBuilder.Query);
             nameValueCollection["W_DS1"] = ((!autoAcquireDns) ? "1" : "0");
-            nameValueCollection["W_DS2"] = ((!(dnsServer1 == "0.0.0.0")) ? dnsServer1.Trim() : null);
-            nameValueCollection["W_DS3"] = ((!(dnsServer2 == "0.0.0.0")) ? dnsServer2.Trim() : null);
-            nameValueCollection["W_DS4"] = ((!(dnsServer3 == "0.0.0.0")) ? dnsServer3.Trim() : null);
+            nameValueCollection["W_DS2"] = (dnsServer1 != "0.0.0.0" ? dnsServer1.Trim() : null);
+            nameValueCollection["W_DS3"] = (dnsServer2 != "0.0.0.0" ? dnsServer2.Trim() : null);
+            nameValueCollection["W_DS4"] = (dnsServer3 != "0.0.0.0" ? dnsServer3.Trim() : null);
             nameValueCollection["W_DS5"] = ((!autoAcquireHostname) ? "1" : "0");
             nameValueCollection["W_DS9"] = hostName;
             nameValueCollection["W_DS10"] = domainName;
@@ -65,12 +65,11 @@ namespace GaldaRia.MivolixNet.Web
         private static void TimeServerSet(string ipAddress, bool useTimeServer, string timeserverAddress, int updateInterval, int timeDiff, NetworkCredential credentials)
         {
             MyCredentials defaultCredentials = new MyCredentials("Basic", credentials);
-            int num = ((timeDiff > 0) ? 1 : 2);
-            int num2 = Math.Abs(timeDiff) / 60;
-            int num3 = Math.Abs(timeDiff) % 60;
-            int num4 = num2;
-            int num5 = (int)(Math.Round((double)num3 / 15.0) * 15.0);
-            MyHttpClient.Get(new Uri(string.Format("https://{0}/webconfig/timeserver_set.cgi?W_SNTP1={1}&W_SNTP2={2}&W_SNTP3={3}&W_TMDIFSIGN={4}&W_TMDIFHH={5}&W_TMDIFMM={6}", ipAddress, useTimeServer ? "1" : "0", timeserverAddress, updateInterval, num, num4, num5)), defaultCredentials);
+            int timeDiffSign = ((timeDiff > 0) ? 1 : 2);
+            int timeDiffHours = Math.Abs(timeDiff) / 60;
+            int timeDiffMinutes = Math.Abs(timeDiff) % 60;
+            int roundedMinutes = (int)(Math.Round(timeDiffMinutes / 15.0) * 15.0);
+            MyHttpClient.Get(new Uri(string.Format("https://{0}/webconfig/timeserver_set.cgi?W_SNTP1={1}&W_SNTP2={2}&W_SNTP3={3}&W_TMDIFSIGN={4}&W_TMDIFHH={5}&W_TMDIFMM={6}", ipAddress, useTimeServer ? "1" : "0", timeserverAddress, updateInterval, timeDiffSign, timeDiffHours, roundedMinutes)), defaultCredentials);
         }
 
         private static void BonjourSet(string ipAddress, bool enableBonjour, string bonjourName, string bonjourPrinterName, string bonjourLocation, NetworkCredential credentials)
