@@ -1,4 +1,3 @@
-using GaldaRia;
 using GaldaRia.Epos.WebConfig;
 using GaldaRia.MivolixNet;
 using System;
@@ -28,10 +27,10 @@ namespace GaldaRia
                     // asked and cancelling aborts the whole update.
                     if (string.IsNullOrWhiteSpace(eposDevice.Customer))
                     {
-                        var first = "printer";
-                        if (InputBox.Show("Customer", "Please enter the customer identifier for " + eposDevice.MivolixNetConfig.SerialNumber, ref first) == DialogResult.OK)
+                        var customer = "printer";
+                        if (InputBox.Show("Customer", "Please enter the customer identifier for " + eposDevice.MivolixNetConfig.SerialNumber, ref customer) == DialogResult.OK)
                         {
-                            eposDevice.Customer = first;
+                            eposDevice.Customer = customer;
                         }
                         else
                         {
@@ -47,14 +46,14 @@ namespace GaldaRia
                         errors.Add("Invalid username/password combination");
                     }
 
-                    var settings2 = MivolixDeviceConfigHelper.FixEposWebConfig(eposDevice.MivolixWebConfig, eposDevice.MivolixNetConfig.SerialNumber, eposDevice.Customer, out var changes);
+                    var webConfig = MivolixDeviceConfigHelper.FixEposWebConfig(eposDevice.MivolixWebConfig, eposDevice.MivolixNetConfig.SerialNumber, eposDevice.Customer, out var webConfigChanges);
                     // A changed direct-print URL means the printer is being moved to another
                     // server, which forces the network settings back to automatic addressing.
-                    var resetSettings = changes?.Any(c => c?.Contains("ServerDirectPrint  >  Url1") ?? false) ?? false;
-                    var eposNetConfig2 = MivolixDeviceConfigHelper.FixEposNetConfig(eposDevice.MivolixNetConfig, eposDevice.MivolixNetConfig.SerialNumber, resetSettings, out List<string> changes2);
+                    var resetSettings = webConfigChanges?.Any(c => c?.Contains("ServerDirectPrint  >  Url1") ?? false) ?? false;
+                    var netConfig = MivolixDeviceConfigHelper.FixEposNetConfig(eposDevice.MivolixNetConfig, eposDevice.MivolixNetConfig.SerialNumber, resetSettings, out List<string> netConfigChanges);
 
-                    errors.AddRange(changes);
-                    errors.AddRange(changes2);
+                    errors.AddRange(webConfigChanges);
+                    errors.AddRange(netConfigChanges);
 
                     foreach (var e in errors)
                     {
@@ -64,7 +63,7 @@ namespace GaldaRia
 
                     // ConfigureAwait(false) means the code after the update may not run on the UI
                     // thread.
-                    await eposDevice.Update(eposDevice.MivolixNetDevice.IPAddress, settings2, eposNetConfig2).ConfigureAwait(false);
+                    await eposDevice.Update(eposDevice.MivolixNetDevice.IPAddress, webConfig, netConfig).ConfigureAwait(false);
                 }
                 catch (Exception ex)
                 {
@@ -77,7 +76,7 @@ namespace GaldaRia
         /// Works on a clone and records every property change as "Name: old -&gt; new"; the
         /// caller's config is left as it was. Returns null when the clone is null.
         /// </summary>
-        public static MivolixWebConfig FixEposWebConfig(MivolixWebConfig settings2, string serialNumber, string customer, out List<string> changes2)
+        public static MivolixWebConfig FixEposWebConfig(MivolixWebConfig webConfig, string serialNumber, string customer, out List<string> changeList)
         {
             if (serialNumber == null)
             {
@@ -110,7 +109,7 @@ namespace GaldaRia
 
             var changes = new Dictionary<string, string>();
 
-            var copy_settings2 = settings2.Clone();
+            var copy = webConfig.Clone();
 
             // Later changes to the same property overwrite earlier ones, so each property appears
             // once in the list.
@@ -120,78 +119,78 @@ namespace GaldaRia
                     ((PropertyChangedExtendedEventArgs)p).NewValue?.ToString();
             }
 
-            if (copy_settings2 != null)
+            if (copy != null)
             {
-                copy_settings2.PropertyChanged += WebConfig_PropertyChanged;
+                copy.PropertyChanged += WebConfig_PropertyChanged;
 
-                if (copy_settings2.Setting.WebContentsUpdater != null)
+                if (copy.Setting.WebContentsUpdater != null)
                 {
                     // The minute comes from the serial number, so printers spread their daily
                     // downloads across the hour and each printer always gets the same minute.
                     // Math.Abs of int.MinValue throws OverflowException.
                     int serialSeed = Math.Abs(Lorlaren.Hashing.GetStableHashCode(serialNumber));
 
-                    copy_settings2.Setting.WebContentsUpdater.Active = "ON";
-                    copy_settings2.Setting.WebContentsUpdater.Schedule = "Daily";
-                    copy_settings2.Setting.WebContentsUpdater.Day = "1";
-                    copy_settings2.Setting.WebContentsUpdater.Hour = "2";
-                    copy_settings2.Setting.WebContentsUpdater.Minute = (serialSeed % 60).ToString();
-                    copy_settings2.Setting.WebContentsUpdater.Name = serialNumber;
-                    copy_settings2.Setting.WebContentsUpdater.TimeInterval = "1";
-                    copy_settings2.Setting.WebContentsUpdater.Url = url + "/Printer/EposUpdate.zip";
-                    copy_settings2.Setting.WebContentsUpdater.UseServerAuthentication = "OFF";
+                    copy.Setting.WebContentsUpdater.Active = "ON";
+                    copy.Setting.WebContentsUpdater.Schedule = "Daily";
+                    copy.Setting.WebContentsUpdater.Day = "1";
+                    copy.Setting.WebContentsUpdater.Hour = "2";
+                    copy.Setting.WebContentsUpdater.Minute = (serialSeed % 60).ToString();
+                    copy.Setting.WebContentsUpdater.Name = serialNumber;
+                    copy.Setting.WebContentsUpdater.TimeInterval = "1";
+                    copy.Setting.WebContentsUpdater.Url = url + "/Printer/EposUpdate.zip";
+                    copy.Setting.WebContentsUpdater.UseServerAuthentication = "OFF";
                 }
 
-                copy_settings2.Setting.ServerDirectPrint.Active = "ON";
-                copy_settings2.Setting.ServerDirectPrint.ID = "";
-                copy_settings2.Setting.ServerDirectPrint.Interval1 = "1";
-                copy_settings2.Setting.ServerDirectPrint.Name = serialNumber;
-                copy_settings2.Setting.ServerDirectPrint.Url1 = url + "/Printer/EposDirectPrint";
-                copy_settings2.Setting.ServerDirectPrint.UseServerAuthentication = "OFF";
-                copy_settings2.Setting.ServerDirectPrint.UseUrlEncode = "ON";
+                copy.Setting.ServerDirectPrint.Active = "ON";
+                copy.Setting.ServerDirectPrint.ID = "";
+                copy.Setting.ServerDirectPrint.Interval1 = "1";
+                copy.Setting.ServerDirectPrint.Name = serialNumber;
+                copy.Setting.ServerDirectPrint.Url1 = url + "/Printer/EposDirectPrint";
+                copy.Setting.ServerDirectPrint.UseServerAuthentication = "OFF";
+                copy.Setting.ServerDirectPrint.UseUrlEncode = "ON";
 
-                copy_settings2.Setting.StatusNotification.Active = "ON";
-                copy_settings2.Setting.StatusNotification.ID = "";
-                copy_settings2.Setting.StatusNotification.Interval = "59";
-                copy_settings2.Setting.StatusNotification.Name = serialNumber;
+                copy.Setting.StatusNotification.Active = "ON";
+                copy.Setting.StatusNotification.ID = "";
+                copy.Setting.StatusNotification.Interval = "59";
+                copy.Setting.StatusNotification.Name = serialNumber;
                 // With PHP present, status goes to a local script on the printer that forwards to
                 // the server given in the host parameter.
-                if (copy_settings2.Setting.PHP != null)
-                    copy_settings2.Setting.StatusNotification.Url = "http://127.0.0.1/webapp/statusReport.php?log=true&host=" + url;
+                if (copy.Setting.PHP != null)
+                    copy.Setting.StatusNotification.Url = "http://127.0.0.1/webapp/statusReport.php?log=true&host=" + url;
                 else
-                    copy_settings2.Setting.StatusNotification.Url = url + "/Printer/EposStatus";
+                    copy.Setting.StatusNotification.Url = url + "/Printer/EposStatus";
 
-                copy_settings2.Setting.StatusNotification.UseServerAuthentication = "OFF";
-                copy_settings2.Setting.StatusNotification.UseUrlEncode = "ON";
+                copy.Setting.StatusNotification.UseServerAuthentication = "OFF";
+                copy.Setting.StatusNotification.UseUrlEncode = "ON";
 
-                copy_settings2.Setting.EposPrint.Active = "ON";
+                copy.Setting.EposPrint.Active = "ON";
 
-                if (copy_settings2.Setting.DocumentPath != null)
+                if (copy.Setting.DocumentPath != null)
                 {
-                    copy_settings2.Setting.DocumentPath.UserWebAppPath = "/webapp";
-                    copy_settings2.Setting.DocumentPath.WebConfigPath = "/";
+                    copy.Setting.DocumentPath.UserWebAppPath = "/webapp";
+                    copy.Setting.DocumentPath.WebConfigPath = "/";
                 }
 
-                if (copy_settings2.Setting.PHP != null)
+                if (copy.Setting.PHP != null)
                 {
-                    copy_settings2.Setting.PHP.TimeDifference = "0";
-                    copy_settings2.Setting.PHP.TimeZone = "Europe/Amsterdam";
+                    copy.Setting.PHP.TimeDifference = "0";
+                    copy.Setting.PHP.TimeZone = "Europe/Amsterdam";
                 }
 
                 // Unsubscribing before returning keeps the handler from recording later edits to
                 // the returned object.
-                copy_settings2.PropertyChanged -= WebConfig_PropertyChanged;
+                copy.PropertyChanged -= WebConfig_PropertyChanged;
             }
 
-            changes2 = changes.Select(c => c.Key + ": " + c.Value).ToList();
-            return copy_settings2;
+            changeList = changes.Select(c => c.Key + ": " + c.Value).ToList();
+            return copy;
         }
 
         /// <summary>
         /// Only TM-T88VI data is changed; any other type is returned as an unchanged clone with an
         /// empty change list.
         /// </summary>
-        public static IMivolixNetData FixEposNetConfig(IMivolixNetData eposNetConfig2, string deviceName, bool resetNetworksettings, out System.Collections.Generic.List<string> changes2)
+        public static IMivolixNetData FixEposNetConfig(IMivolixNetData netConfig, string deviceName, bool resetNetworksettings, out List<string> changeList)
         {
             var changes = new Dictionary<string, string>();
 
@@ -200,60 +199,60 @@ namespace GaldaRia
                 changes[p.PropertyName] = ((PropertyChangedExtendedEventArgs)p).OldValue?.ToString() + " -> " + ((PropertyChangedExtendedEventArgs)p).NewValue?.ToString();
             }
 
-            changes2 = new List<string>();
+            changeList = new List<string>();
 
-            if (eposNetConfig2 is MivolixNetDataTM_T88VI)
+            if (netConfig is MivolixNetDataTM_T88VI)
             {
-                var settings2 = MivolixNetDataHelper.Clone<MivolixNetDataTM_T88VI>(eposNetConfig2);
-                settings2.PropertyChanged += Config_PropertyChanged;
+                var settings = MivolixNetDataHelper.Clone<MivolixNetDataTM_T88VI>(netConfig);
+                settings.PropertyChanged += Config_PropertyChanged;
 
                 // Manual addressing is kept unless it is not set or a server move forces a reset.
-                if (settings2.IPFlags?.HasFlag(IPFlags.Manual) != true || resetNetworksettings)
+                if (settings.IPFlags?.HasFlag(IPFlags.Manual) != true || resetNetworksettings)
                 {
-                    settings2.IPFlags = IPFlags.Auto;
-                    settings2.AcquireHostname = false;
+                    settings.IPFlags = IPFlags.Auto;
+                    settings.AcquireHostname = false;
                 }
-                settings2.Hostname = deviceName;
-                settings2.RegisterDNS = true;
-                settings2.UseTimeServer = true;
-                settings2.TimeServer = "pool.ntp.org";
-                settings2.TimeServerDiffMinutes = 60;
-                settings2.TimeServerUpdateInterval = 60;
-                settings2.AcquireDNS = false;
-                settings2.DnsServer1 = "1.1.1.1";
-                settings2.DnsServer2 = "8.8.8.8";
+                settings.Hostname = deviceName;
+                settings.RegisterDNS = true;
+                settings.UseTimeServer = true;
+                settings.TimeServer = "pool.ntp.org";
+                settings.TimeServerDiffMinutes = 60;
+                settings.TimeServerUpdateInterval = 60;
+                settings.AcquireDNS = false;
+                settings.DnsServer1 = "1.1.1.1";
+                settings.DnsServer2 = "8.8.8.8";
 
-                settings2.PropertyChanged -= Config_PropertyChanged;
+                settings.PropertyChanged -= Config_PropertyChanged;
 
-                changes2 = changes.Select(c => c.Key + ": " + c.Value).ToList();
+                changeList = changes.Select(c => c.Key + ": " + c.Value).ToList();
 
-                return settings2;
+                return settings;
             }
 
-            return MivolixNetDataHelper.Clone(eposNetConfig2);
+            return MivolixNetDataHelper.Clone(netConfig);
         }
 
         /// <summary>
         /// Builds the list of pending changes shown to the user without touching the device; the
         /// same Fix methods are used so the list matches what an update would write.
         /// </summary>
-        public static List<string> GetPrinterChanges(MivolixDevice x)
+        public static List<string> GetPrinterChanges(MivolixDevice device)
         {
             var changes = new List<string>();
 
-            if (x.MivolixNetDevice != null)
+            if (device.MivolixNetDevice != null)
             {
-                if (x.MivolixNetDevice.Model == "TM-T88VI" && x.Credentials.Password != "mivolix")
+                if (device.MivolixNetDevice.Model == "TM-T88VI" && device.Credentials.Password != "mivolix")
                 {
                     changes.Add("Authentication update required");
                 }
-                if (x.CredentialsInvalid)
+                if (device.CredentialsInvalid)
                 {
                     changes.Add("Invalid username/password combination");
                 }
 
                 var firmwareUpdateRequired = false;
-                if (Version.TryParse(x.MivolixNetDevice.SoftwareVersion, out var deviceVersion))
+                if (Version.TryParse(device.MivolixNetDevice.SoftwareVersion, out var deviceVersion))
                 {
                     firmwareUpdateRequired = deviceVersion < new Version(1, 18);
                 }
@@ -264,18 +263,18 @@ namespace GaldaRia
             }
 
             var reset = false;
-            if (x.MivolixWebConfig != null)
+            if (device.MivolixWebConfig != null)
             {
                 // A missing customer falls back to "printer", the same default the update dialog
                 // offers.
-                var webconfig = MivolixDeviceConfigHelper.FixEposWebConfig(x.MivolixWebConfig, x.MivolixNetConfig.SerialNumber, x.Customer ?? "printer", out var c2ses);
-                reset = c2ses.Any(c => c?.Contains("ServerDirectPrint  >  Url1") ?? false);
-                changes.AddRange(c2ses);
+                MivolixDeviceConfigHelper.FixEposWebConfig(device.MivolixWebConfig, device.MivolixNetConfig.SerialNumber, device.Customer ?? "printer", out var webConfigChanges);
+                reset = webConfigChanges.Any(c => c?.Contains("ServerDirectPrint  >  Url1") ?? false);
+                changes.AddRange(webConfigChanges);
             }
-            if (x.MivolixNetConfig != null)
+            if (device.MivolixNetConfig != null)
             {
-                var net = MivolixDeviceConfigHelper.FixEposNetConfig(x.MivolixNetConfig, x.MivolixNetConfig.SerialNumber, reset, out var c2s);
-                changes.AddRange(c2s);
+                MivolixDeviceConfigHelper.FixEposNetConfig(device.MivolixNetConfig, device.MivolixNetConfig.SerialNumber, reset, out var netConfigChanges);
+                changes.AddRange(netConfigChanges);
             }
 
             return changes;
@@ -285,7 +284,7 @@ namespace GaldaRia
         /// Returns Unauthorized for old firmware or bad credentials, Invalid when any setting
         /// differs from the target, Valid otherwise, and null if validation throws.
         /// </summary>
-        public static StateEnum? ValidatePrinter(MivolixDevice x)
+        public static StateEnum? ValidatePrinter(MivolixDevice device)
         {
             var firmwareUpdateRequired = false;
 
@@ -293,14 +292,14 @@ namespace GaldaRia
             {
                 var printerState = true;
 
-                if (x.MivolixNetDevice != null)
+                if (device.MivolixNetDevice != null)
                 {
-                    if (x.MivolixNetDevice.Model == "TM-T88VI" && x.Credentials.Password != "mivolix")
+                    if (device.MivolixNetDevice.Model == "TM-T88VI" && device.Credentials.Password != "mivolix")
                     {
                         printerState = false;
                     }
 
-                    if (Version.TryParse(x.MivolixNetDevice.SoftwareVersion, out var deviceVersion))
+                    if (Version.TryParse(device.MivolixNetDevice.SoftwareVersion, out var deviceVersion))
                     {
                         if (deviceVersion < new Version(1, 18))
                         {
@@ -310,31 +309,31 @@ namespace GaldaRia
                     }
                 }
 
-                if (x.CredentialsInvalid)
+                if (device.CredentialsInvalid)
                 {
                     firmwareUpdateRequired = true;
                     printerState = false;
                 }
 
                 bool reset = false;
-                if (x.MivolixWebConfig != null)
+                if (device.MivolixWebConfig != null)
                 {
-                    var webconfig = MivolixDeviceConfigHelper.FixEposWebConfig(x.MivolixWebConfig, x.MivolixNetConfig.SerialNumber, x.Customer ?? "printer", out var changes2);
+                    var webconfig = MivolixDeviceConfigHelper.FixEposWebConfig(device.MivolixWebConfig, device.MivolixNetConfig.SerialNumber, device.Customer ?? "printer", out var webConfigChanges);
 
-                    reset = changes2.Any(c => c?.Contains("ServerDirectPrint  >  Url1") ?? false);
+                    reset = webConfigChanges.Any(c => c?.Contains("ServerDirectPrint  >  Url1") ?? false);
 
                     // The comparison relies on the Equals of the config types to detect
                     // differences.
-                    if (webconfig?.Equals(x.MivolixWebConfig) == false)
+                    if (webconfig?.Equals(device.MivolixWebConfig) == false)
                     {
                         printerState = false;
                     }
                 }
-                if (x.MivolixNetConfig != null)
+                if (device.MivolixNetConfig != null)
                 {
-                    var net = MivolixDeviceConfigHelper.FixEposNetConfig(x.MivolixNetConfig, x.MivolixNetConfig.SerialNumber, reset, out var changes2);
+                    var net = MivolixDeviceConfigHelper.FixEposNetConfig(device.MivolixNetConfig, device.MivolixNetConfig.SerialNumber, reset, out _);
 
-                    if (net?.Equals(x.MivolixNetConfig) == false)
+                    if (net?.Equals(device.MivolixNetConfig) == false)
                     {
                         printerState = false;
                     }
