@@ -61,9 +61,9 @@ namespace GaldaRia
 		public static async Task<(HttpStatusCode status, T data)> UploadFileAsync<T>(Uri url, string file,
 			 NameValueCollection values, MyCredentials cred, CancellationToken token)
 		{
-			(var r, var res) = await UploadFileAsync(url, file, values, cred, token).ConfigureAwait(false);
-			var from = res == null ? default(T) : JsonConvert.DeserializeObject<T>(res);
-			return (r, from);
+			(var status, var body) = await UploadFileAsync(url, file, values, cred, token).ConfigureAwait(false);
+			var data = body == null ? default(T) : JsonConvert.DeserializeObject<T>(body);
+			return (status, data);
 		}
 
 		public static (HttpStatusCode status, T data) PostJson<T>(object o, Uri url, MyCredentials cred)
@@ -82,39 +82,39 @@ namespace GaldaRia
 
 		public static async Task<(HttpStatusCode status, T data)> GetAsync<T>(Uri url, MyCredentials cred, CancellationToken token)
 		{
-			(HttpStatusCode r, string res) = await GetAsync(url, cred, token).ConfigureAwait(false);
-			var from = JsonConvert.DeserializeObject<T>(res);
-			return (r, from);
+			(HttpStatusCode status, string body) = await GetAsync(url, cred, token).ConfigureAwait(false);
+			var data = JsonConvert.DeserializeObject<T>(body);
+			return (status, data);
 		}
 
 
 		public static async Task<(HttpStatusCode status, T data)> PostJsonAsync<T>(object o, Uri url, MyCredentials cred, CancellationToken token)
 		{
-			(HttpStatusCode r, string res) = await PostJsonAsync(o, url, cred, token).ConfigureAwait(false);
-			var from = JsonConvert.DeserializeObject<T>(res);
-			return (r, from);
+			(HttpStatusCode status, string body) = await PostJsonAsync(o, url, cred, token).ConfigureAwait(false);
+			var data = JsonConvert.DeserializeObject<T>(body);
+			return (status, data);
 		}
 
 		public static async Task<(HttpStatusCode status, T data)> PutJsonAsync<T>(object o, Uri url, MyCredentials cred, CancellationToken token)
 		{
-			(HttpStatusCode r, string res) = await PutJsonAsync(o, url, cred, token).ConfigureAwait(false);
-			var from = JsonConvert.DeserializeObject<T>(res);
-			return (r, from);
+			(HttpStatusCode status, string body) = await PutJsonAsync(o, url, cred, token).ConfigureAwait(false);
+			var data = JsonConvert.DeserializeObject<T>(body);
+			return (status, data);
 		}
 
 
 		public static async Task<(HttpStatusCode status, T data)> PostAsync<T>(Uri url, Dictionary<string, string> values, MyCredentials cred, CancellationToken token)
 		{
-			(HttpStatusCode r, string res) = await PostAsync(url, values, cred, token).ConfigureAwait(false);
-			var from = JsonConvert.DeserializeObject<T>(res);
-			return (r, from);
+			(HttpStatusCode status, string body) = await PostAsync(url, values, cred, token).ConfigureAwait(false);
+			var data = JsonConvert.DeserializeObject<T>(body);
+			return (status, data);
 		}
 
 		public static async Task<(HttpStatusCode status, T data)> PutAsync<T>(Uri url, Dictionary<string, string> values, MyCredentials cred, CancellationToken token)
 		{
-			(HttpStatusCode r, string res) = await PutAsync(url, values, cred, token).ConfigureAwait(false);
-			var from = JsonConvert.DeserializeObject<T>(res);
-			return (r, from);
+			(HttpStatusCode status, string body) = await PutAsync(url, values, cred, token).ConfigureAwait(false);
+			var data = JsonConvert.DeserializeObject<T>(body);
+			return (status, data);
 		}
 		#endregion
 
@@ -157,13 +157,13 @@ namespace GaldaRia
 		{
 			Log.WriteLine(LogLevel.Info, "PutJSON: " + url);
 
-			var x = JsonConvert.SerializeObject(o, Formatting.None,
+			var json = JsonConvert.SerializeObject(o, Formatting.None,
 				new JsonSerializerSettings
 				{
 					NullValueHandling = NullValueHandling.Ignore
 				});
 
-			using (var content = new StringContent(x, Encoding.UTF8, "application/json"))
+			using (var content = new StringContent(json, Encoding.UTF8, "application/json"))
 			using (var httpClient = GetClient(url, cred))
 			{
 				var response = await httpClient.PutAsync(url, content, token).ConfigureAwait(false);
@@ -275,10 +275,10 @@ namespace GaldaRia
 						content.CopyTo(requestStream);
 					using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
 					using (Stream stream = response.GetResponseStream())
-					using (var ms1 = new MemoryStream())
+					using (var body = new MemoryStream())
 					{
-						stream.CopyTo(ms1);
-						return (response.StatusCode, Encoding.UTF8.GetString(ms1.ToArray()));
+						stream.CopyTo(body);
+						return (response.StatusCode, Encoding.UTF8.GetString(body.ToArray()));
 					}
 
 				}
