@@ -49,14 +49,14 @@ namespace GaldaRia.MivolixNet.ENPC
             // carries on from where the previous address left off, so the second address starts at
             // the last port tried for the first.
             int port = 65201;
-            foreach (var ip2 in host.AddressList.Where(ip2 => ip2.AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(ip2)))
+            foreach (var localAddress in host.AddressList.Where(address => address.AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(address)))
             {
                 bool bound = false;
                 for (int i= 0; i<50; i++)//iterating 50 times
                 {
                     try
                     {
-                        var udpClient = new UdpClientExt(new IPEndPoint(ip2, port));
+                        var udpClient = new UdpClientExt(new IPEndPoint(localAddress, port));
                         udpClient.BeginReceive(clientCallback, udpClient);
                         _udpClients.Add(udpClient);
                         bound = true;
@@ -68,7 +68,7 @@ namespace GaldaRia.MivolixNet.ENPC
                     }
                 }
                 if (!bound)
-                    MessageBox.Show("Can't listen on network " + ip2, "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    MessageBox.Show("Can't listen on network " + localAddress, "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
         }
         public void Scan()
@@ -139,11 +139,10 @@ namespace GaldaRia.MivolixNet.ENPC
 
                 IPEndPoint remoteEndPoint = new IPEndPoint(0L, 0);
 
-                var ar2 = udpClient;
                 byte[] bytes;
                 try
                 {
-                    bytes = ar2.EndReceive(ar, ref remoteEndPoint);
+                    bytes = udpClient.EndReceive(ar, ref remoteEndPoint);
                 }
                 catch (SocketException)
                 {
