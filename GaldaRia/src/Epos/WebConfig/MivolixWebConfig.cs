@@ -63,9 +63,8 @@ namespace GaldaRia.Epos.WebConfig
         /// </summary>
         public MivolixWebConfig Clone()
         {
-            var serializer = Newtonsoft.Json.JsonConvert.SerializeObject(this);
-            var clone = Newtonsoft.Json.JsonConvert.DeserializeObject<MivolixWebConfig>(serializer);
-            return clone;
+            var json = Newtonsoft.Json.JsonConvert.SerializeObject(this);
+            return Newtonsoft.Json.JsonConvert.DeserializeObject<MivolixWebConfig>(json);
         }
     }
 }

@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Specialized;
-using System.Diagnostics.Eventing.Reader;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
-using static System.Windows.Forms.VisualStyles.VisualStyleElement;
 
 namespace GaldaRia.Epos.WebConfig
 {
@@ -100,18 +98,18 @@ namespace GaldaRia.Epos.WebConfig
                     using (var linkedToken = CancellationTokenSource.CreateLinkedTokenSource(timeCts.Token, token))
                     {
                         Uri url = null;
-                        MyCredentials ctr = null;
+                        MyCredentials cred = null;
                         if (!fastCheck)
                         {
-                            ctr = new MyCredentials("Digest", credentials);
+                            cred = new MyCredentials("Digest", credentials);
                             url = new Uri($"https://{ipAddress}/webconfig/api/v1/webconfig.cgi");
                         }
                         else
                         {
-                            ctr = new MyCredentials("Basic", credentials);
+                            cred = new MyCredentials("Basic", credentials);
                             url = new Uri($"https://{ipAddress}");
                         }
-                        var (status, result) = await MyHttpClient.GetAsync(url, ctr, linkedToken.Token).ConfigureAwait(false);
+                        var (status, result) = await MyHttpClient.GetAsync(url, cred, linkedToken.Token).ConfigureAwait(false);
                         return status != System.Net.HttpStatusCode.Unauthorized;
                     }
                 }
