@@ -1,10 +1,3 @@
-using BrightIdeasSoftware;
-using GaldaRia.MivolixNet;
-using GaldaRia.MivolixNet.Snmp;
-using GaldaRia.MivolixNet.Web;
-using Newtonsoft.Json;
-using System.Net.NetworkInformation;
-
 namespace GaldaRia
 {
     public enum LogLevel

@@ -1,6 +1,3 @@
-using BrightIdeasSoftware;
-using GaldaRia.MivolixNet;
-using GaldaRia.MivolixNet.Snmp;
 using System;
 using System.ComponentModel;
 

@@ -1,4 +1,3 @@
-using GaldaRia.MivolixNet.Snmp;
 using System;
 
 namespace GaldaRia.MivolixNet
