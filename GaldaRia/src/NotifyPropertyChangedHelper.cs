@@ -99,7 +99,7 @@ namespace GaldaRia
         /// <summary>
         /// Works for any T and does not forward changes from the new value.
         /// </summary>
-        internal void DoChange2<T>(ref T target, T source, [CallerMemberName] string propertyName = null)
+        internal void DoChangeValue<T>(ref T target, T source, [CallerMemberName] string propertyName = null)
         {
             if (target == null ? source != null : target.Equals(source) == false)
             {

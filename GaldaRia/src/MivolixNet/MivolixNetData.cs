@@ -43,7 +43,7 @@ namespace GaldaRia.MivolixNet
         public TimeSpan? Uptime
         {
             get => _uptime;
-            set => this.DoChange2(ref _uptime, value);
+            set => this.DoChangeValue(ref _uptime, value);
         }
 
         /// <summary>

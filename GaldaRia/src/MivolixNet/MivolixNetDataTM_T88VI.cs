@@ -41,13 +41,13 @@ namespace GaldaRia.MivolixNet
 
         /// <summary>
         /// Uptime is set only through the constructor's backing field, so it raises no change
-        /// notification there; later sets go through DoChange2.
+        /// notification there; later sets go through DoChangeValue.
         /// </summary>
         private TimeSpan? _uptime;
         public TimeSpan? Uptime
         {
             get => _uptime;
-            set => this.DoChange2(ref _uptime, value);
+            set => this.DoChangeValue(ref _uptime, value);
         }
         private string _location;
         public string Location { get=> _location; set => DoChange(ref _location, value); }
