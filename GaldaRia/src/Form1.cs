@@ -140,29 +140,29 @@ namespace GaldaRia
             };
         }
 
-        private void DeviceDetected(MivolixNetDevice mivolixDevice)
+        private void DeviceDetected(MivolixNetDevice mivolixNetDevice)
         {
             // Blacklisted models are logged only; they never get a row and are never refreshed.
-            if (Device.IsBlacklisted(mivolixDevice.Model))
+            if (Device.IsBlacklisted(mivolixNetDevice.Model))
             {
-                Log.WriteLine(LogLevel.Info, "Blacklisted Device detected: " + mivolixDevice.IPAddress + " " + mivolixDevice.Model, null);
+                Log.WriteLine(LogLevel.Info, "Blacklisted Device detected: " + mivolixNetDevice.IPAddress + " " + mivolixNetDevice.Model, null);
             }
             else
             {
-                ProcessDetectedDevice(mivolixDevice);
+                ProcessDetectedDevice(mivolixNetDevice);
             }
         }
 
-        private void ProcessDetectedDevice(MivolixNetDevice mivolixDevice)
+        private void ProcessDetectedDevice(MivolixNetDevice mivolixNetDevice)
         {
             // We need to use invoke because the code runs from another thread 
             this.Invoke(new ThreadStart(delegate
             {
-                Log.WriteLine(LogLevel.Info, "Device detected: " + mivolixDevice.IPAddress +" " + mivolixDevice.Model, null);
+                Log.WriteLine(LogLevel.Info, "Device detected: " + mivolixNetDevice.IPAddress +" " + mivolixNetDevice.Model, null);
                 // Rows are matched by MAC, not by IP address, so a printer that comes back on a
                 // new address updates its existing row. When Objects is null, current is null, the
                 // check below is false and the device is added as new.
-                List<MivolixDevice> current = objectListView1.Objects?.Cast<MivolixDevice>().Where(d => d.MivolixNetDevice.MAC == mivolixDevice.MAC).ToList();
+                List<MivolixDevice> current = objectListView1.Objects?.Cast<MivolixDevice>().Where(d => d.MivolixNetDevice.MAC == mivolixNetDevice.MAC).ToList();
 
                 if (current?.Count > 0)
                 {
@@ -174,25 +174,25 @@ namespace GaldaRia
                         objectListView1.RemoveObjects(current.Skip(1).ToList());
                     }
                     // Update the enpcData with the latest data
-                    current.FirstOrDefault()?.Refresh(mivolixDevice)
+                    current.FirstOrDefault()?.Refresh(mivolixNetDevice)
                         .ContinueWith((t) => { }, TaskContinuationOptions.OnlyOnFaulted);
                 }
                 else
                 {
                     // Add the device to the list
-                    var mivolixDeviceData = new MivolixDevice(mivolixDevice, this);
-                    mivolixDeviceData.ValidationMethod = MivolixDeviceConfigHelper.ValidatePrinter;
-                    mivolixDeviceData.PropertyChanged += (s,p) =>
+                    var mivolixDevice = new MivolixDevice(mivolixNetDevice, this);
+                    mivolixDevice.ValidationMethod = MivolixDeviceConfigHelper.ValidatePrinter;
+                    mivolixDevice.PropertyChanged += (s,p) =>
                     {
                         // Only State changes are logged; other property changes are ignored.
                         if (p.PropertyName == "State")
                         {
-                            Log.WriteLine(LogLevel.Info, $"{mivolixDeviceData.MivolixNetDevice.IPAddress}: State -> {mivolixDeviceData.State.ToString()}");
+                            Log.WriteLine(LogLevel.Info, $"{mivolixDevice.MivolixNetDevice.IPAddress}: State -> {mivolixDevice.State.ToString()}");
                         }
                     };
-                    mivolixDeviceData.Refresh(mivolixDevice)
+                    mivolixDevice.Refresh(mivolixNetDevice)
                         .ContinueWith((t) => { }, TaskContinuationOptions.OnlyOnFaulted);
-                    objectListView1.AddObject(mivolixDeviceData);
+                    objectListView1.AddObject(mivolixDevice);
                 }
 
                 // Resize the objectlist columns
@@ -383,8 +383,8 @@ namespace GaldaRia
                 message = string.Format(Resources.AskRebootMultiDevices, objectListView1.SelectedObjects.Count);
             }
             // Prompt the user since this is potentially destructive.
-            var Result = MessageBox.Show(message, Resources.AreYouSure, MessageBoxButtons.YesNo, MessageBoxIcon.Question);
-            if (Result == DialogResult.Yes)
+            var result = MessageBox.Show(message, Resources.AreYouSure, MessageBoxButtons.YesNo, MessageBoxIcon.Question);
+            if (result == DialogResult.Yes)
             {
                 foreach (MivolixDevice device in objectListView1.SelectedObjects)
                 {

@@ -71,9 +71,7 @@ namespace GaldaRia
 				last = " and " + formatTimePair(lastPart);
 			}
 
-			var result = String.Join(", ", parts.Select(formatTimePair)) + last;
-
-			return result;
+			return String.Join(", ", parts.Select(formatTimePair)) + last;
 		}
 
 		public static async Task<Version> GetWebAppVersion(string ip)
