@@ -188,13 +188,13 @@ namespace Lorlaren
 		public static int GetStableHashCode(this decimal d)
 			=> GetStableHashCode((double)d);
 
-		public static unsafe int GetStableHashCode(this double num1)
+		public static unsafe int GetStableHashCode(this double num)
 		{
 			// Positive and negative zero compare equal but differ in bits, so both map to 0.
-			if (num1 == 0) return 0;
-			var num = *((long*)(&num1));
+			if (num == 0) return 0;
+			var bits = *((long*)(&num));
 
-			return (int)num ^ ((int)(num >> 32));
+			return (int)bits ^ ((int)(bits >> 32));
 		}
 	}
 }
