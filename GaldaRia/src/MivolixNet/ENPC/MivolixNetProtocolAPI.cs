@@ -122,7 +122,6 @@ namespace GaldaRia.MivolixNet.ENPC
                 IPEndPoint remoteEndPoint = new IPEndPoint(0L, 0);
 
                 byte[] data = udpClient.Receive(ref remoteEndPoint);
-                udpClient.Close();
                 // The model name is read as a zero-terminated string from byte 19 onward. If no zero
                 // byte follows, IndexOf returns -1 and the length comes out negative, which throws.
                 return Encoding.UTF8.GetString(data, 19, Array.IndexOf<byte>(data, 0, 19) - 19);
